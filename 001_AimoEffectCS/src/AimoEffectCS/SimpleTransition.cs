@@ -1,0 +1,7 @@
+namespace AimoEffect
+{
+    class SimpleTransition
+    {
+        public SimpleTransition() { }
+    }
+}
