@@ -142,7 +142,7 @@ namespace AimoEffect
             muteEvent = new global::AimoEffect.Events.CircleMuteEvent(pidStrings);
             clickImpulseEvent = new global::AimoEffect.Events.ClickImpulseEventBouncy(pidStrings);
             easyShiftEvent = new global::AimoEffect.Events.EasyShiftEventBouncy(pidStrings);
-            dpiEvent = new DpiEvent(pidStrings);
+            dpiEvent = new global::AimoEffect.Events.DpiEvent(pidStrings);
 
             Ex.Output("Init Done");
         }
@@ -245,6 +245,8 @@ namespace AimoEffect
         public void SetColorTheme(byte pMinR, byte pMinG, byte pMinB, byte pMaxR, byte pMaxG, byte pMaxB) { }
 
         public void SetColorTheme(AimoFX.Color min, AimoFX.Color max, float pSpeed = 0.5f) { return; }
+
+        public void ChangeColorTheme(AimoFX.Color min, AimoFX.Color max, float pSpeed = 0.5f) { SetColorTheme(min, max, pSpeed); }
 
         public byte GetElement(int elementNum)
         {
