@@ -344,7 +344,7 @@ namespace AimoEffect
                 dist = Ex.DistanceTo(this.startPosition, newTravelLocation);
             }
 
-            this.completeDistance = Ex.DistanceTo(this.travelPosition, newTravelLocation);
+            this.completeDistance = Ex.DistanceTo(this.startPosition, newTravelLocation);
 
             this.travelPosition = newTravelLocation;
         }
@@ -402,7 +402,7 @@ namespace AimoEffect
             minY = 0;
             maxY = (int)theoreticalFrameSize.Height;
 
-            longestLineInRect = new Vector(minY, maxX).Length;
+            longestLineInRect = new Vector(maxY, maxX).Length;
             Console.WriteLine("Max Distance: {0}", longestLineInRect);
         }
 

@@ -90,6 +90,13 @@ namespace AimoEffect.Tests
                 transition.GetNext();
             Assert.True(transition.IsFinished);
             AssertColor(to, transition.GetNext());
+
+            Color dark = Color.FromHSV(0.1f, 1f, 0.1f);
+            Color bright = Color.FromHSV(0.1f, 1f, 0.9f);
+            dark.TransitionTo(bright).ToHSV(out h, out s, out v);
+            Assert.Equal(0.25f, v, 4);
+            new ColorTransition(dark, bright).GetNext().ToHSV(out h, out s, out v);
+            Assert.Equal(0.25f, v, 4);
         }
 
         [Fact]

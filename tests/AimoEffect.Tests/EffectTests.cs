@@ -3,13 +3,15 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
 using AimoFX;
 using Xunit;
 
 namespace AimoEffect.Tests
 {
     /// <summary>
-    /// The jobs of the console program and the host, through AimoEffect as Program.cs joins it
+    /// The jobs of the console program and the host, through AimoEffect as Program.cs joins it, and the event classes beside it
     /// </summary>
     public class EffectTests
     {
@@ -116,6 +118,7 @@ namespace AimoEffect.Tests
                 Assert.Equal(11 * 4, first.Length);
                 Assert.All(Enumerable.Range(0, 11), led => Assert.Equal(0, first[4 * led + 3]));
                 Assert.True(Poll(() => !Leds(effect, _MOUSE).SequenceEqual(first)), "the LEDs never changed");
+                Assert.Contains("Max Distance: 51.26", CaptureConsole(() => effect.UpdatePIDs(new[] { _MOUSE })));
             });
         }
 
@@ -134,6 +137,17 @@ namespace AimoEffect.Tests
 
                 effect.UpdatePIDs(new[] { _MOUSE });
                 Assert.Contains("Device 307A is not shown", CaptureConsole(() => effect.InitLedSettings(_KEYBOARD, 360)));
+                WaitForLight(effect);
+            });
+        }
+
+        [Fact]
+        public void InitAndUpdatePIDsWithoutPids()
+        {
+            Run(null, effect =>
+            {
+                effect.UpdatePIDs(null);
+                effect.UpdatePIDs(new[] { _MOUSE });
                 WaitForLight(effect);
             });
         }
@@ -178,6 +192,9 @@ namespace AimoEffect.Tests
 
                 Assert.Contains("Radian Angle: -0.2617", output);
                 Assert.Contains("Radian Angle: 0.2617", output);
+                var scroll = new Events.ScrollEvent(new Size(48, 18));
+                scroll.SendScroll(-1);
+                Assert.Equal(new Point(5, 4), scroll.GetNewPoint(new Point(5, 5)));
                 var after = Leds(effect, _MOUSE);
                 Assert.True(Poll(() => !Leds(effect, _MOUSE).SequenceEqual(after)), "the light stopped");
             });
@@ -228,6 +245,11 @@ namespace AimoEffect.Tests
                     Assert.True(Poll(() => Leds(effect, _MOUSE).Where((b, i) => i % 4 == 2).Any(b => b > 127)), "no blue ring");
                     AssertStaysDark(effect);
                 }
+
+                var dpi = new Events.DpiEvent(new[] { "2E27" });
+                var black = new Color(0f, 0f, 0f, 1f);
+                dpi.Call(new Color(0f, 0f, 1f, 1f), true);
+                Assert.Same(black, dpi.GetColorAtPoint(new Point(40, 17), black));
             });
         }
 
@@ -243,6 +265,7 @@ namespace AimoEffect.Tests
             Assert.True(effect.ResetB());
             var last = Leds(effect, _MOUSE);
             Assert.False(Poll(() => !Leds(effect, _MOUSE).SequenceEqual(last), 500), "rendering went on");
+            Assert.True(Task.Run(() => effect.UpdatePIDs(new[] { _MOUSE })).Wait(_TIMEOUT_MS), "Stop kept the mutex");
         }
 
         [Fact]
@@ -253,9 +276,46 @@ namespace AimoEffect.Tests
                 WaitForLight(effect);
 
                 Assert.Contains("Device 307A is not shown", CaptureConsole(() => effect.InitLedSettings(_KEYBOARD, 360)));
+                Assert.True(Task.Run(() => effect.UpdatePIDs(new[] { _MOUSE })).Wait(_TIMEOUT_MS), "the failed fetch kept the mutex");
                 Assert.Equal(44, effect.GetElement(44));
                 Assert.Equal(44, effect.GetElement(-1));
             });
+        }
+
+        [Fact]
+        public void LibMuteEventFadesFromColourAndBackToColour()
+        {
+            var mute = new MuteEvent();
+            for (int i = 0; i < 20; i++)
+                mute.Tick();
+            mute.Play(true);
+            Assert.Equal(MuteEvent._COLOR, mute.GetStatus());
+
+            for (int i = 0; i < 11; i++)
+                mute.Tick();
+            mute.Play(false);
+            mute.Tick();
+            mute.Tick();
+            Assert.Equal(MuteEvent._BLACK_TO_COLOR, mute.GetStatus());
+        }
+
+        [Fact]
+        public void EventSystemStartsEachEventAfresh()
+        {
+            var parent = new AimoEffect { CMin = new Color(0.2f, 0f, 0f, 1f), CMax = new Color(0.5f, 0f, 0f, 1f) };
+            var events = new EventSystem(parent, new Size(48, 18), 0, 48, 0, 18) { Speed = 1 };
+            var frame = new Color[48, 18];
+
+            events.RegisterEvent(EventSystem.EventID.EVENT_DPI, 1, frame);
+            events.RegisterEvent(EventSystem.EventID.EVENT_VOLUME, 50, frame);
+            for (int i = 0; i < 3; i++)
+                events.PlayEvent();
+
+            Thread.Sleep(400);
+            events.PlayEvent();
+            Assert.False(events.IsPlaying);
+            events.RegisterEvent(EventSystem.EventID.EVENT_DPI, 1, frame);
+            Assert.Equal(parent.CMin, frame[0, 17]);
         }
     }
 }

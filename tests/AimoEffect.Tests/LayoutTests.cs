@@ -40,6 +40,7 @@ namespace AimoEffect.Tests
             Assert.Equal(new[] { new Point(10, 0), new Point(20, 0), new Point(10, 12), new Point(30, 12) }, keys.SortRectList().Select(r => r.TopLeft));
             Assert.Equal(new Size(30, 22), keys.GetOutlineSize());
             Assert.Equal(new Point(10, 0), keys.GetOutlinePosition());
+            Assert.Equal(new Size(20, 20), Rects("[[10, 10, 0, 0], [10, 10, 10, 0], [10, 10, 0, 10]]").GetOutlineSize());
             Assert.Equal(new Size(10, 10), Rects("[[10, 10, 4, 4]]").GetOutlineSize());
             Assert.Equal(new Size(0, 0), new RectList().GetOutlineSize());
 
@@ -47,9 +48,9 @@ namespace AimoEffect.Tests
             Assert.Equal(new[] { 0d, 1d }, new[] { moved.GetLowestX(), moved.GetLowestY() });
             Assert.Equal(new Rect(20, 13, 10, 10), moved[3]);
 
-            Assert.Equal(new Rect(2, 0, 2, 2), Rects("[[5, 5, 5, 0]]").Resize(2.5)[0]);
+            Assert.Equal(new Rect(12, 0, 12, 12), Rects("[[5, 5, 5, 0]]").Resize(2.5)[0]);
             Assert.Equal(new Rect(1, 0, 1, 1), Rects("[[5, 5, 5, 0]]").Resize(0.3)[0]);
-            Assert.Equal(new Rect(6, 3, 3, 3), Rects("[[10, 10, 20, 10]]").FitIntoSize(new Size(30, 10), new Size(100, 100))[0]);
+            Assert.Equal(new Rect(2, 1, 1, 1), Rects("[[10, 10, 20, 10]]").FitIntoSize(new Size(30, 10), new Size(100, 100))[0]);
         }
 
         [Fact]
@@ -65,7 +66,7 @@ namespace AimoEffect.Tests
             Assert.Equal(new[] { 5d, 2d }, new[] { points.GetXOffsetToCenter(20), points.GetYOffsetToCenter(10) });
 
             Assert.Equal(new Point(2, 1), points.FitIntoSize(new Size(10, 50), new Size(20, 10), false)[0]);
-            Assert.Equal(new Point(1, 0), points.FitIntoSize(new Size(80, 10), new Size(20, 10), false)[0]);
+            Assert.Equal(new Point(16, 8), points.FitIntoSize(new Size(80, 10), new Size(20, 10), false)[0]);
             Assert.Equal(new Point(1, 0), points.FitIntoSize(new Size(10, 100), new Size(10, 400), false)[0]);
             Assert.Equal(new Point(4, 2), points.FitIntoSize(new Size(10, 100), new Size(10, 400), true)[0]);
         }

@@ -119,6 +119,7 @@ namespace AimoEffect
             }
             this.additionalInfo = additionalInfo;
             this.selectedEvent = id;
+            this.smoothColorLine = null;
 
             if (currentlyUnMuting)
             {
@@ -394,6 +395,7 @@ namespace AimoEffect
                                 }
                                 catch (Exception ex)
                                 {
+                                    tMut.ReleaseMutex();
                                     Ex.Output("Y: {0}, callCout: {1}, y - callCount: {2}", y, callCount, (y - callCount));
                                 }
                             }
@@ -561,39 +563,9 @@ namespace AimoEffect
                     diffHue = hueCMed - hue;
                 }
 
-                float diffSat = 0;
-                if (sat > satCMed)
-                {
-                    if (sat - satCMed > 0.5)
-                    {
-                        diffSat = 1.0f - sat + satCMed;
-                    }
-                    else
-                    {
-                        diffSat = satCMed - sat;
-                    }
-                }
-                else
-                {
-                    diffSat = satCMed - sat;
-                }
+                float diffSat = satCMed - sat;
 
-                float diffVal = 0;
-                if (val > valCMed)
-                {
-                    if (val - valCMed > 0.5)
-                    {
-                        diffVal = 1.0f - val + valCMed;
-                    }
-                    else
-                    {
-                        diffVal = valCMed - val;
-                    }
-                }
-                else
-                {
-                    diffVal = valCMed - val;
-                }
+                float diffVal = valCMed - val;
 
                 double h = (double)diffHue / (double)(smoothColorLine.Length);
                 double s = (double)diffSat / (double)(smoothColorLine.Length);
@@ -646,7 +618,7 @@ namespace AimoEffect
                 lastCallTime = DateTime.Now;
             }
 
-            if (long.Parse(DateTime.Now.ToString("yyyyMMddHHmmssfff")) - long.Parse(lastCallTime.ToString("yyyyMMddHHmmssfff")) > 333)
+            if (DateTime.Now.Subtract(lastCallTime).TotalMilliseconds > 333)
             {
                 if (lastVolume > 0)
                 {
@@ -668,6 +640,7 @@ namespace AimoEffect
             {
                 this.IsPlaying = false;
                 smoothColorLine = null;
+                callCount = 0;
                 lastEvent = EventID.EVENT_NOTHING;
                 Ex.Output("Event_Volume done");
                 return;
@@ -755,39 +728,9 @@ namespace AimoEffect
                     diffHue = hueCMed - hue;
                 }
 
-                float diffSat = 0;
-                if (sat > satCMed)
-                {
-                    if (sat - satCMed > 0.5)
-                    {
-                        diffSat = 1.0f - sat + satCMed;
-                    }
-                    else
-                    {
-                        diffSat = satCMed - sat;
-                    }
-                }
-                else
-                {
-                    diffSat = satCMed - sat;
-                }
+                float diffSat = satCMed - sat;
 
-                float diffVal = 0;
-                if (val > valCMed)
-                {
-                    if (val - valCMed > 0.5)
-                    {
-                        diffVal = 1.0f - val + valCMed;
-                    }
-                    else
-                    {
-                        diffVal = valCMed - val;
-                    }
-                }
-                else
-                {
-                    diffVal = valCMed - val;
-                }
+                float diffVal = valCMed - val;
 
                 double h = (double)diffHue / (double)(smoothColorLine.Length / 2);
                 double s = (double)diffSat / (double)(smoothColorLine.Length / 2);
@@ -844,21 +787,21 @@ namespace AimoEffect
                     currentSat -= s;
                     if (currentSat < 0)
                     {
-                        currentSat = 1;
+                        currentSat = 0;
                     }
                     if (currentSat > 1)
                     {
-                        currentSat = 0;
+                        currentSat = 1;
                     }
 
                     currentVal -= v;
                     if (currentVal < 0)
                     {
-                        currentVal = 1;
+                        currentVal = 0;
                     }
                     if (currentVal > 1)
                     {
-                        currentVal = 0;
+                        currentVal = 1;
                     }
 
                     this.smoothColorLine[i] = Color.FromHSV((float)currentHue, (float)currentSat, (float)currentVal);
@@ -879,6 +822,7 @@ namespace AimoEffect
                         }
                         catch (Exception ex)
                         {
+                            tMut.ReleaseMutex();
                             Ex.Output("Y: {0}, callCout: {1}, y - callCount: {2}", y, callCount, (y - callCount));
                         }
                     }
@@ -961,39 +905,9 @@ namespace AimoEffect
                     diffHue = hueCMed - hue;
                 }
 
-                float diffSat = 0;
-                if (sat > satCMed)
-                {
-                    if (sat - satCMed > 0.5)
-                    {
-                        diffSat = 1.0f - sat + satCMed;
-                    }
-                    else
-                    {
-                        diffSat = satCMed - sat;
-                    }
-                }
-                else
-                {
-                    diffSat = satCMed - sat;
-                }
+                float diffSat = satCMed - sat;
 
-                float diffVal = 0;
-                if (val > valCMed)
-                {
-                    if (val - valCMed > 0.5)
-                    {
-                        diffVal = 1.0f - val + valCMed;
-                    }
-                    else
-                    {
-                        diffVal = valCMed - val;
-                    }
-                }
-                else
-                {
-                    diffVal = valCMed - val;
-                }
+                float diffVal = valCMed - val;
 
                 double h = (double)diffHue / (double)(smoothColorLine.Length / 2);
                 double s = (double)diffSat / (double)(smoothColorLine.Length / 2);
@@ -1050,21 +964,21 @@ namespace AimoEffect
                     currentSat -= s;
                     if (currentSat < 0)
                     {
-                        currentSat = 1;
+                        currentSat = 0;
                     }
                     if (currentSat > 1)
                     {
-                        currentSat = 0;
+                        currentSat = 1;
                     }
 
                     currentVal -= v;
                     if (currentVal < 0)
                     {
-                        currentVal = 1;
+                        currentVal = 0;
                     }
                     if (currentVal > 1)
                     {
-                        currentVal = 0;
+                        currentVal = 1;
                     }
 
                     this.smoothColorLine[i] = Color.FromHSV((float)currentHue, (float)currentSat, (float)currentVal);
@@ -1089,6 +1003,7 @@ namespace AimoEffect
                             }
                             catch (Exception ex)
                             {
+                                tMut.ReleaseMutex();
                                 Ex.Output("Y: {0}, callCout: {1}, y - callCount: {2}", y, callCount, (y - callCount));
                             }
                             continue;

@@ -68,7 +68,7 @@ namespace AimoEffect
         Light light;
 
         bool isTranstitioning;
-        byte[] ledSetting;
+        byte[] ledSetting = new byte[0];
         bool[] playing = new bool[10];
 
         public byte[] GetLedSettings
@@ -109,6 +109,7 @@ namespace AimoEffect
 
         public void Init(int[] pids = null, bool pUseOutput = false)
         {
+            pids = pids ?? new int[0];
             Ex.bUseOutput = pUseOutput;
 
             System.Console.WriteLine("Init()");
@@ -149,6 +150,7 @@ namespace AimoEffect
 
         public void UpdatePIDs(int[] pids = null)
         {
+            pids = pids ?? new int[0];
             Ex.Output("AimoEffect.UpdatePIDs:: {0}", string.Join(",", Array.ConvertAll<int, string>(pids, x => x.ToString("X4"))));
 
             Engine.InitDevices(pids, 2, true);
@@ -209,9 +211,9 @@ namespace AimoEffect
             this.tMut.ReleaseMutex();
             this.tMut.WaitOne();
             bRunning = false;
+            this.tMut.ReleaseMutex();
 
             //Wait for effect thread
-            this.tMut.WaitOne();
             Logger.Write(AimoFX.Logger.Level.Debug, "AimoEffect:: Waiting for tRenderThread to join");
             if (tEffectThread.IsAlive)
                 tEffectThread.Abort();
@@ -266,6 +268,7 @@ namespace AimoEffect
             }
             catch (ArgumentException e)
             {
+                this.tMut.ReleaseMutex();
                 Console.WriteLine(e.Message);
             }
         }
@@ -427,7 +430,8 @@ namespace AimoEffect
 
                         if (!IsTranstitioning)
                             curentFrame++;
-                        this.frameBuffer.Enqueue((AimoFX.Color[,])this.frame.Clone());
+                        lock (this.frameBuffer)
+                            this.frameBuffer.Enqueue((AimoFX.Color[,])this.frame.Clone());
 
                         Thread.Sleep(33);
                     }
@@ -485,7 +489,9 @@ namespace AimoEffect
                 {
                     if (frameBuffer.Count > 0)
                     {
-                        AimoFX.Color[,] f = frameBuffer.Dequeue();
+                        AimoFX.Color[,] f;
+                        lock (frameBuffer)
+                            f = frameBuffer.Dequeue();
                         if (f != null)
                             Engine.Render(f, true);
                     }

@@ -87,14 +87,6 @@ namespace AimoEffect
             {
                 hueStep *= -1;
             }
-            if (Math.Abs(newSat - oldSat) > 0.5) //gehen über den "Rand"
-            {
-                satStep *= -1;
-            }
-            if (Math.Abs(newVal - oldVal) > 0.5) //gehen über den "Rand"
-            {
-                valStep *= -1;
-            }
         }
 
         public AimoFX.Color GetNext()

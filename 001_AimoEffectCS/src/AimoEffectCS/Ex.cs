@@ -37,6 +37,8 @@ namespace AimoEffect
 
             if (bUseOutput && NewLine)
                 Console.WriteLine(string.Format(format, args));
+            else if (bUseOutput)
+                Console.Write(string.Format(format, args));
         }
 
         public static double DistanceTo(this Point from, Point to)

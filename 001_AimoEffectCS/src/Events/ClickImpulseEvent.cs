@@ -104,6 +104,7 @@ namespace AimoEffect.Events
                     this.mut.WaitOne();
                     this.rings.Remove(ring);
                     this.mut.ReleaseMutex();
+                    i--;
 
                     if (this.rings.Count <= 0)
                         return true;

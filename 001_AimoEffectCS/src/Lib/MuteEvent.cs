@@ -154,7 +154,7 @@ namespace AimoEffect
                         {
                             return _COLOR;
                         }
-                        return _COLOR_TO_BLACK;
+                        return _BLACK_TO_COLOR;
                     }
                 default: return -1;
             }
@@ -225,6 +225,7 @@ namespace AimoEffect
             this.mute = mute;
             if (currentPhase == _NOTHING)
             {
+                tick = 0;
                 currentPhase = _FADING_TO_BLACK;
             }
         }
@@ -241,7 +242,7 @@ namespace AimoEffect
                 }
                 else
                 {
-                    blackToEvent[i] = blackToEvent[blackToEvent.Length - i];
+                    blackToEvent[i] = blackToEvent[blackToEvent.Length - 1 - i];
                 }
             }
         }

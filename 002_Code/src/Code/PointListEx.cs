@@ -28,10 +28,6 @@ namespace AimoFX {
 
 		static PointList Resize(this PointList points, double factor) {
 				PointList resized = new PointList ();
-				//Double back if scaling up
-				if (factor > 1.0) {
-					factor = 1 / factor;
-				}
 				for (int i = 0; i < points.Count; i++) {
 					Point oldPoint = points [i];
 					Point newPoint = new Point ((int)((double)oldPoint.X * factor), (int)((double)oldPoint.Y * factor));

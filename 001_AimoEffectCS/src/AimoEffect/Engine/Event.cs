@@ -55,6 +55,10 @@ namespace AimoEffect.Events
 		public void UpdatePIDs(string[] pids)
 		{
 			mouse = pids.Length == 1 && pids[0].Contains("2E27");
+			_MAXIMUM_CIRCLE_SIZE = (int)(Math.Max(Engine.GetSizeOfActualFrame(pids).Width, Engine.GetSizeOfActualFrame(pids).Height) * 1.5);
+			_THRESH = mouse ? 1.0 : 10;
+			_CIRCLE_INCREMENT_STEP = mouse ? 0.01f : 0.035f;
+			_CIRCLE_DECREMENT_STEP = mouse ? 0.015f : 0.03f;
 		}
 
 		/// <summary>
@@ -115,6 +119,7 @@ namespace AimoEffect.Events
 					mut.WaitOne();
 					rings.Remove(ring);
 					mut.ReleaseMutex();
+					i--;
 
 					if (rings.Count <= 0) break;
 				}
@@ -442,7 +447,7 @@ namespace AimoEffect.Events
 		/// </summary>
 		public double DistanceToRing(Point pt, Point middlePoint)
 		{
-			return Size - pt.DistanceTo(middlePoint);
+			return Math.Abs(Size - pt.DistanceTo(middlePoint));
 		}
 	}
 
@@ -739,7 +744,7 @@ namespace AimoEffect.Events
 		public void SendScroll(int direction)
 		{
 			//scroll up or down
-			if (direction % 2 == 1)
+			if (direction % 2 != 0)
 			{
 				if (direction > 0)
 				{

@@ -174,13 +174,7 @@ namespace AimoEffect
             if (sBegin < sEnd)
                 sPerStep *= -1;
 
-            if (deltaS > 0.5)
-                sPerStep *= -1;
-
             if (vBegin < vEnd)
-                vPerStep *= -1;
-
-            if (deltaV > 0.5)
                 vPerStep *= -1;
 
             colorAtRadius[0] = effectColor;

@@ -55,9 +55,12 @@ namespace AimoFX
 				collection = searcher.Get();
 
 			// find aimo devices
+			using (collection)
 			foreach (var device in collection)
 			{
-				string input = ((ManagementObject)device).ToString();
+				string input;
+				using (device)
+					input = ((ManagementObject)device).ToString();
 				int index = input.IndexOf("VID_");
 				string vid = input.Substring(index + 4, 4);
 				if (vid == "1E7D")

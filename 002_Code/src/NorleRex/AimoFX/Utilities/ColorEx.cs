@@ -57,8 +57,6 @@ namespace AimoFX
 			if (Vto - Vfrom < 0) deltaVal *= -1;
 
 			if (Math.Abs(Hto - Hfrom) > 0.5) deltaHue *= -1;
-			if (Math.Abs(Sto - Sfrom) > 0.5) deltaSat *= -1;
-			if (Math.Abs(Vto - Vfrom) > 0.5) deltaVal *= -1;
 
 			if (Math.Abs(Hfrom - Hto) < Math.Abs(deltaHue))
 				Hfrom = Hto;

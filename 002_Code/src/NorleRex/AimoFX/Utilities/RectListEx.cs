@@ -18,11 +18,6 @@ namespace AimoFX
 	{
 		public static RectList Resize(this RectList rects, double factor)
 		{
-			if (factor > 1)
-			{
-				factor = 1 / factor;
-			}
-
 			for (int i = 0; i < rects.Count; i++)
 			{
 				Rect r = new Rect(
@@ -107,7 +102,7 @@ namespace AimoFX
 				Size size = new Size(0, 0);
 				Rect topLeft = sorted[0];
 				Rect bottomRight = sorted[sorted.Count - 1];
-				size.Width += bottomRight.Right - topLeft.Left;
+				size.Width += rects.Max(r => r.Right) - topLeft.Left;
 				size.Height += bottomRight.Bottom - topLeft.Top;
 				return size;
 			}
@@ -142,7 +137,7 @@ namespace AimoFX
 			// Calculate scale factor
 			double widthRatio = newSize.Width/oldSize.Width;
 			double heightRatio = newSize.Height/oldSize.Height;
-			double factor = Math.Max(widthRatio, heightRatio);
+			double factor = Math.Min(widthRatio, heightRatio);
 
 			// Apply scale factor
 			return rects.Resize(factor);
