@@ -344,7 +344,7 @@ namespace AimoEffect
                 dist = Ex.DistanceTo(this.startPosition, newTravelLocation);
             }
 
-            this.completeDistance = Ex.DistanceTo(this.startPosition, newTravelLocation);
+            this.completeDistance = dist;
 
             this.travelPosition = newTravelLocation;
         }

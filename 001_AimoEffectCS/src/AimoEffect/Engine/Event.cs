@@ -55,7 +55,8 @@ namespace AimoEffect.Events
 		public void UpdatePIDs(string[] pids)
 		{
 			mouse = pids.Length == 1 && pids[0].Contains("2E27");
-			_MAXIMUM_CIRCLE_SIZE = (int)(Math.Max(Engine.GetSizeOfActualFrame(pids).Width, Engine.GetSizeOfActualFrame(pids).Height) * 1.5);
+			var effectRc = Engine.GetSizeOfActualFrame(pids);
+			_MAXIMUM_CIRCLE_SIZE = (int)(Math.Max(effectRc.Width, effectRc.Height) * 1.5);
 			_THRESH = mouse ? 1.0 : 10;
 			_CIRCLE_INCREMENT_STEP = mouse ? 0.01f : 0.035f;
 			_CIRCLE_DECREMENT_STEP = mouse ? 0.015f : 0.03f;
