@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Windows;
 using AimoFX;
 using Xunit;
@@ -97,6 +98,11 @@ namespace AimoEffect.Tests
             Assert.Equal(0.25f, v, 4);
             new ColorTransition(dark, bright).GetNext().ToHSV(out h, out s, out v);
             Assert.Equal(0.25f, v, 4);
+
+            var blobs = new Blobs(Color.FromHSV(0.9f, 1f, 1f), Color.FromHSV(0f, 1f, 1f), 0, 8, 0, 8, 8, new Size(8, 8));
+            var radii = (Color[])typeof(Blobs).GetField("colorAtRadius", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(blobs);
+            radii[radii.Length - 1].ToHSV(out h, out s, out v);
+            Assert.InRange(h, 0.9f, 0.95f);
         }
 
         [Fact]

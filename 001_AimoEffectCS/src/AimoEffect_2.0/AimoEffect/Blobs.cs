@@ -169,7 +169,7 @@ namespace AimoEffect
                 hPerStep *= -1;
 
             if (deltaH > 0.5)
-                hPerStep *= -1;
+                hPerStep *= (deltaH - 1) / deltaH; // turn round and take the shorter way over the hue circle
 
             if (sBegin < sEnd)
                 sPerStep *= -1;
