@@ -41,15 +41,7 @@ namespace AimoEffect.Events
 		{
 			Logger.Write(Logger.Level.Info, "ClickImpulseEventBouncy");
 			rings = new RingList();
-			var effectRc = Engine.GetSizeOfActualFrame(pids);
-			mouse = pids.Length == 1 && pids[0].Contains("2E27");
-			_MAXIMUM_CIRCLE_SIZE = (int)(Math.Max(effectRc.Width, effectRc.Height) * 1.5);
-			if (mouse)
-			{
-				_THRESH = 1.0;
-				_CIRCLE_INCREMENT_STEP = 0.01f;
-				_CIRCLE_DECREMENT_STEP = 0.015f;
-			}
+			UpdatePIDs(pids);
 		}
 
 		public void UpdatePIDs(string[] pids)
