@@ -7,7 +7,7 @@ using Xunit;
 namespace AimoEffect.Tests
 {
     /// <summary>
-    /// Layouts read from JSON as the engine reads them, and the geometry helpers of 002_Code
+    /// Layouts read from JSON as the engine reads them, and the geometry helpers of AimoFX
     /// </summary>
     public class LayoutTests
     {
