@@ -12,9 +12,7 @@ namespace AimoFX
 		{
 			Verbose,
 			Debug,
-			DEBUG = Debug,
 			Info,
-			INFO = Info,
 			Message,
 			Error
 		}

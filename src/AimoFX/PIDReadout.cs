@@ -40,7 +40,7 @@ namespace AimoFX
 
 		public static List<string> GetConnectedRoccatPIDs()
 		{
-			Logger.Write(Logger.Level.DEBUG, "PIDReadout.GetConnectedRoccatPIDs");
+			Logger.Write(Logger.Level.Debug, "PIDReadout.GetConnectedRoccatPIDs");
 			if (!generated)
 				Generate();
 			return ROCPids;
@@ -48,7 +48,7 @@ namespace AimoFX
 
 		public static void Generate()
 		{
-			Logger.Write(Logger.Level.DEBUG, "PIDReadout.Generate");
+			Logger.Write(Logger.Level.Debug, "PIDReadout.Generate");
 			// grab devices
 			ManagementObjectCollection collection;
 			using (var searcher = new ManagementObjectSearcher(@"Select * From Win32_USBControllerDevice"))

@@ -124,8 +124,8 @@ namespace AimoEffect.Tests
             string file = Path.GetTempFileName();
             Logger.Init(file, Logger.Level.Info);
             Logger.Write(Logger.Level.Verbose, "verbose");
-            Logger.Write(Logger.Level.DEBUG, "debug {0}", 1);
-            Logger.Write(Logger.Level.INFO, "info {0}", 2);
+            Logger.Write(Logger.Level.Debug, "debug {0}", 1);
+            Logger.Write(Logger.Level.Info, "info {0}", 2);
             Logger.Write(Logger.Level.Error, new InvalidOperationException("broken"));
 
             string[] lines = File.ReadAllLines(file);

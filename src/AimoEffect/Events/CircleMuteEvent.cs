@@ -43,7 +43,7 @@ namespace AimoEffect.Events
 
         public void UpdatePIDs(string[] pids)
         {
-            AimoFX.Logger.Write(Logger.Level.INFO, "CircleMuteEvent.UpdatePIDs({0})", string.Join(",", Array.ConvertAll<string, string>(pids, delegate (string x) { return x.ToString(); })));
+            AimoFX.Logger.Write(Logger.Level.Info, "CircleMuteEvent.UpdatePIDs({0})", string.Join(",", Array.ConvertAll<string, string>(pids, delegate (string x) { return x.ToString(); })));
 
             _RING_MAXIMUM_SIZE = (int)(Math.Max(Engine.GetSizeOfActualFrame(pids).Width, Engine.GetSizeOfActualFrame(pids).Height) * 1.5);
             _RING_MAXIMUM_SIZE = Math.Min(_RING_MAXIMUM_SIZE, 48);
@@ -55,7 +55,7 @@ namespace AimoEffect.Events
 
             if (pids.Contains("307A"))
             {
-                AimoFX.Logger.Write(Logger.Level.INFO, "CircleMuteEvent.pids.Contains(\"307A\")");
+                AimoFX.Logger.Write(Logger.Level.Info, "CircleMuteEvent.pids.Contains(\"307A\")");
 
                 _MIDDLE_POINT = Engine.GetLedPoint(35, 12410);
 
@@ -66,7 +66,7 @@ namespace AimoEffect.Events
             {
                 _MIDDLE_POINT = new Point(actualFrameRect.Left + actualFrameRect.Width / 2, actualFrameRect.Top + actualFrameRect.Height / 2);
 
-                AimoFX.Logger.Write(Logger.Level.INFO, "NOT CircleMuteEvent.GotRectOfActualFrame");
+                AimoFX.Logger.Write(Logger.Level.Info, "NOT CircleMuteEvent.GotRectOfActualFrame");
 
             }
         }

@@ -56,7 +56,7 @@ namespace AimoEffect.Events
         {
             var pos = Engine.GetLedPoint(ledNum, pid);
 
-            AimoFX.Logger.Write(Logger.Level.INFO, "ClickImpulseEvent.SendClick::GetLedPoint({0}, {1}) = {2}", ledNum, pid, pos);
+            AimoFX.Logger.Write(Logger.Level.Info, "ClickImpulseEvent.SendClick::GetLedPoint({0}, {1}) = {2}", ledNum, pid, pos);
 
             if (!this.rings.ContainsByPosition(pos))
             {
