@@ -183,7 +183,7 @@ namespace AimoEffect
 
         public void Start()
         {
-            playing[(int)_EVENT_BASE] = true;
+            playing[_EVENT_BASE] = true;
             Logger.Write(AimoFX.Logger.Level.Debug, "AimoEffect.Start()");
             bStarted = true;
             bRunning = true;
@@ -203,7 +203,7 @@ namespace AimoEffect
 
         public void Stop()
         {
-            playing[(int)_EVENT_BASE] = false;
+            playing[_EVENT_BASE] = false;
             Logger.Write(AimoFX.Logger.Level.Debug, "AimoEffect.Stop()");
 
             this.tMut.WaitOne();
@@ -288,34 +288,34 @@ namespace AimoEffect
 
                     if (frameBuffer.Count <= framesTillNextColorTheme)
                     {
-                        if (!playing[(int)_EVENT_SCROLL])
+                        if (!playing[_EVENT_SCROLL])
                         {
                             light.MoveLightVivid(this.fSpeed * _fInternalSpeed);
                         }
 
-                        if (playing[(int)_EVENT_MUTE])
+                        if (playing[_EVENT_MUTE])
                         {
-                            playing[(int)_EVENT_MUTE] = !muteEvent.Tick();
+                            playing[_EVENT_MUTE] = !muteEvent.Tick();
                         }
 
-                        if (playing[(int)_EVENT_DPI])
+                        if (playing[_EVENT_DPI])
                         {
-                            playing[(int)_EVENT_DPI] = !dpiEvent.Tick();
+                            playing[_EVENT_DPI] = !dpiEvent.Tick();
                         }
 
-                        if (playing[(int)_EVENT_CLICK])
+                        if (playing[_EVENT_CLICK])
                         {
-                            playing[(int)_EVENT_CLICK] = !clickImpulseEvent.Tick();
-                            if (playing[(int)_EVENT_MUTE] && !playing[(int)_EVENT_CLICK])
+                            playing[_EVENT_CLICK] = !clickImpulseEvent.Tick();
+                            if (playing[_EVENT_MUTE] && !playing[_EVENT_CLICK])
                             {
                                 muteEvent.Resume();
                             }
                         }
 
-                        if (playing[(int)_EVENT_EASY_SHIFT])
+                        if (playing[_EVENT_EASY_SHIFT])
                         {
-                            playing[(int)_EVENT_EASY_SHIFT] = !easyShiftEvent.Tick();
-                            if (playing[(int)_EVENT_MUTE] && !playing[(int)_EVENT_EASY_SHIFT])
+                            playing[_EVENT_EASY_SHIFT] = !easyShiftEvent.Tick();
+                            if (playing[_EVENT_MUTE] && !playing[_EVENT_EASY_SHIFT])
                             {
                                 muteEvent.Resume();
                             }
@@ -330,7 +330,7 @@ namespace AimoEffect
                                 bool changedAtLeastOnce = false;
 
                                 Point p = new Point(indexX, indexY);
-                                if (playing[(int)_EVENT_BASE])
+                                if (playing[_EVENT_BASE])
                                 {
                                     try
                                     {
@@ -347,12 +347,12 @@ namespace AimoEffect
                                     }
                                 }
 
-                                if (playing[(int)_EVENT_SCROLL])
+                                if (playing[_EVENT_SCROLL])
                                 {
-                                    playing[(int)_EVENT_SCROLL] = false;
+                                    playing[_EVENT_SCROLL] = false;
                                 }
 
-                                if (playing[(int)_EVENT_MUTE] == true)
+                                if (playing[_EVENT_MUTE] == true)
                                 {
                                     try
                                     {
@@ -369,7 +369,7 @@ namespace AimoEffect
                                     }
                                 }
 
-                                if (playing[(int)_EVENT_EASY_SHIFT] == true)
+                                if (playing[_EVENT_EASY_SHIFT] == true)
                                 {
                                     try
                                     {
@@ -386,7 +386,7 @@ namespace AimoEffect
                                     }
                                 }
 
-                                if (playing[(int)_EVENT_CLICK])
+                                if (playing[_EVENT_CLICK])
                                 {
                                     try
                                     {
@@ -404,7 +404,7 @@ namespace AimoEffect
                                     }
                                 }
 
-                                if (playing[(int)_EVENT_DPI] == true)
+                                if (playing[_EVENT_DPI] == true)
                                 {
                                     try
                                     {
@@ -446,31 +446,31 @@ namespace AimoEffect
 
         public void SendEvent(byte eventNum, int additionalInfo, byte speed, int PID, byte eventColorRed, byte eventColorGreen,  byte eventColorBlue)
         {
-            Logger.Write(AimoFX.Logger.Level.Debug, "AimoEffect.SendEvent({0}, {1}, {2}, {3}, {4}, {5}, {6}", eventNum, (int)additionalInfo, (int)speed, (int)PID, (int)eventColorRed, (int)eventColorGreen, (int)eventColorBlue);
+            Logger.Write(AimoFX.Logger.Level.Debug, "AimoEffect.SendEvent({0}, {1}, {2}, {3}, {4}, {5}, {6}", eventNum, additionalInfo, speed, PID, eventColorRed, eventColorGreen, eventColorBlue);
 
             switch (eventNum)
             {
-                case (byte)_EVENT_SCROLL:
+                case _EVENT_SCROLL:
                     playing[_EVENT_SCROLL] = true;
                     light.MoveBy(additionalInfo);
                     break;
-                case (byte)_EVENT_CLICK:
-                    if (playing[(int)_EVENT_MUTE])
+                case _EVENT_CLICK:
+                    if (playing[_EVENT_MUTE])
                         muteEvent.Pause();
                     clickImpulseEvent.SendClick(additionalInfo, PID);
                     playing[_EVENT_CLICK] = true;
                     break;
-                case (byte)_EVENT_DPI:
+                case _EVENT_DPI:
                     dpiEvent.Call(new AimoFX.Color(eventColorRed, eventColorGreen, eventColorBlue, 255), Convert.ToBoolean(additionalInfo));
                     playing[_EVENT_DPI] = true;
                     break;
-                case (byte)_EVENT_EASY_SHIFT:
-                    if (playing[(int)_EVENT_MUTE])
+                case _EVENT_EASY_SHIFT:
+                    if (playing[_EVENT_MUTE])
                         muteEvent.Pause();
                     easyShiftEvent.Call(additionalInfo, PID, speed);
                     playing[_EVENT_EASY_SHIFT] = true;
                     break;
-                case (byte)_EVENT_MUTE:
+                case _EVENT_MUTE:
                     muteEvent.Call(Convert.ToBoolean(additionalInfo));
                     playing[_EVENT_MUTE] = true;
                     break;

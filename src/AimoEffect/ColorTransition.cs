@@ -103,7 +103,7 @@ namespace AimoEffect
             }
             else if (!hueFinished)
             {
-                oldHue = (float)(oldHue + hueStep);
+                oldHue = oldHue + hueStep;
                 if (oldHue > 1 && newHue + Math.Abs(hueStep) < 1)
                 {
                     oldHue = 0.01f;
@@ -121,7 +121,7 @@ namespace AimoEffect
             }
             else if(!satFinished)
             {
-                oldSat = (float)(oldSat + satStep);
+                oldSat = oldSat + satStep;
                 if (oldSat > 1)
                 {
                     oldSat = 0.01f;
@@ -139,7 +139,7 @@ namespace AimoEffect
             }
             else if (!valFinished)
             {
-                oldVal = (float)(oldVal + valStep);
+                oldVal = oldVal + valStep;
 
                 if (oldVal > 1)
                 {

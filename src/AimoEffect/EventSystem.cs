@@ -300,9 +300,9 @@ namespace AimoEffect
                             diffVal = valCMed - valCMin;
                         }
 
-                        double h = (double)diffHue / (double)(smoothColorLine.Length / 2);
-                        double s = (double)diffSat / (double)(smoothColorLine.Length / 2);
-                        double v = (double)diffVal / (double)(smoothColorLine.Length / 2);
+                        double h = (double)diffHue / (smoothColorLine.Length / 2);
+                        double s = (double)diffSat / (smoothColorLine.Length / 2);
+                        double v = (double)diffVal / (smoothColorLine.Length / 2);
 
                         this.smoothColorLine[0] = Parent.CMin;
                         for (int i = 1; i < (smoothColorLine.Length / 2); i++)
@@ -339,7 +339,7 @@ namespace AimoEffect
 
                             this.smoothColorLine[i] = Color.FromHSV((float)currentHue, (float)currentSat, (float)currentVal);
                         }
-                        for (int i = (int)(smoothColorLine.Length / 2); i < smoothColorLine.Length; i++)
+                        for (int i = smoothColorLine.Length / 2; i < smoothColorLine.Length; i++)
                         {
                             currentHue -= h;
                             if (currentHue < 0)
@@ -567,9 +567,9 @@ namespace AimoEffect
 
                 float diffVal = valCMed - val;
 
-                double h = (double)diffHue / (double)(smoothColorLine.Length);
-                double s = (double)diffSat / (double)(smoothColorLine.Length);
-                double v = (double)diffVal / (double)(smoothColorLine.Length);
+                double h = (double)diffHue / smoothColorLine.Length;
+                double s = (double)diffSat / smoothColorLine.Length;
+                double v = (double)diffVal / smoothColorLine.Length;
 
                 tMut.WaitOne();
                 this.smoothColorLine[0] = new Color(Parent.CMin);
@@ -732,9 +732,9 @@ namespace AimoEffect
 
                 float diffVal = valCMed - val;
 
-                double h = (double)diffHue / (double)(smoothColorLine.Length / 2);
-                double s = (double)diffSat / (double)(smoothColorLine.Length / 2);
-                double v = (double)diffVal / (double)(smoothColorLine.Length / 2);
+                double h = (double)diffHue / (smoothColorLine.Length / 2);
+                double s = (double)diffSat / (smoothColorLine.Length / 2);
+                double v = (double)diffVal / (smoothColorLine.Length / 2);
 
                 this.smoothColorLine[0] = Parent.CMin;
                 for (int i = 1; i < (smoothColorLine.Length / 2); i++)
@@ -772,7 +772,7 @@ namespace AimoEffect
                     this.smoothColorLine[i] = Color.FromHSV((float)currentHue, (float)currentSat, (float)currentVal);
                 }
 
-                for (int i = (int)(smoothColorLine.Length / 2); i < smoothColorLine.Length; i++)
+                for (int i = smoothColorLine.Length / 2; i < smoothColorLine.Length; i++)
                 {
                     currentHue -= h;
                     if (currentHue < 0)
@@ -909,9 +909,9 @@ namespace AimoEffect
 
                 float diffVal = valCMed - val;
 
-                double h = (double)diffHue / (double)(smoothColorLine.Length / 2);
-                double s = (double)diffSat / (double)(smoothColorLine.Length / 2);
-                double v = (double)diffVal / (double)(smoothColorLine.Length / 2);
+                double h = (double)diffHue / (smoothColorLine.Length / 2);
+                double s = (double)diffSat / (smoothColorLine.Length / 2);
+                double v = (double)diffVal / (smoothColorLine.Length / 2);
 
                 this.smoothColorLine[0] = Parent.CMin;
                 for (int i = 1; i < (smoothColorLine.Length / 2); i++)
@@ -949,7 +949,7 @@ namespace AimoEffect
                     this.smoothColorLine[i] = Color.FromHSV((float)currentHue, (float)currentSat, (float)currentVal);
                 }
 
-                for (int i = (int)(smoothColorLine.Length / 2); i < smoothColorLine.Length; i++)
+                for (int i = smoothColorLine.Length / 2; i < smoothColorLine.Length; i++)
                 {
                     currentHue -= h;
                     if (currentHue < 0)

@@ -42,7 +42,7 @@ namespace AimoEffect
         {
             get
             {
-                return (double)(diameter / 2);
+                return diameter / 2;
             }
             private set
             {

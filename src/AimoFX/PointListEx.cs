@@ -30,7 +30,7 @@ namespace AimoFX {
 				PointList resized = new PointList ();
 				for (int i = 0; i < points.Count; i++) {
 					Point oldPoint = points [i];
-					Point newPoint = new Point ((int)((double)oldPoint.X * factor), (int)((double)oldPoint.Y * factor));
+					Point newPoint = new Point ((int)(oldPoint.X * factor), (int)(oldPoint.Y * factor));
 					resized.Add (newPoint);
 				}
 
@@ -93,8 +93,8 @@ namespace AimoFX {
 				newPosition.Y != 0 ? newPosition.Y : 0d);
 			for (int i = 0; i < points.Count; i++) {
 				Point last = points [i];
-				last.X += (double)offsetPoint.X;
-				last.Y += (double)offsetPoint.Y;
+				last.X += offsetPoint.X;
+				last.Y += offsetPoint.Y;
 				newPoints.Add (last);
 			}
 			return newPoints;

@@ -136,7 +136,7 @@ namespace AimoEffect.Events
                 
             }
 
-            if(iRingSize <= _RING_MINIMUM_SIZE || fPassedTimeTotal > (float)_RING_TTL / fSpeed)
+            if(iRingSize <= _RING_MINIMUM_SIZE || fPassedTimeTotal > _RING_TTL / fSpeed)
             {
                 // if we made it to the bottom of our roll
                 // set the pass to up
@@ -157,11 +157,11 @@ namespace AimoEffect.Events
 
             if (direction > 0)
             {
-                fRingSize = Mathfx.Sinerp(_RING_MINIMUM_SIZE, _RING_MAXIMUM_SIZE, fPassedTimeTotal / ((float)_RING_TTL / this.fSpeed));
+                fRingSize = Mathfx.Sinerp(_RING_MINIMUM_SIZE, _RING_MAXIMUM_SIZE, fPassedTimeTotal / (_RING_TTL / this.fSpeed));
             }
             else
             {
-                fRingSize = Mathfx.Sinerp(_RING_MAXIMUM_SIZE, _RING_MINIMUM_SIZE, fPassedTimeTotal / ((float)_RING_TTL / this.fSpeed));
+                fRingSize = Mathfx.Sinerp(_RING_MAXIMUM_SIZE, _RING_MINIMUM_SIZE, fPassedTimeTotal / (_RING_TTL / this.fSpeed));
             }
 
             iRingSize = (int)fRingSize;

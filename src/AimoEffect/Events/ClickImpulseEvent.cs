@@ -144,10 +144,10 @@ namespace AimoEffect.Events
                     var minimumColorFactor =
                         (float)
                             Math.Cos(
-                                (Math.Min(Math.Max(Ex.DistanceTo(ring.Position, pt), 1) / (double)ring.Diameter, 1)) * (Math.PI / 2));
+                                (Math.Min(Math.Max(Ex.DistanceTo(ring.Position, pt), 1) / ring.Diameter, 1)) * (Math.PI / 2));
 
                     secondHighestColorFactor = highestColorFactor;
-                    highestColorFactor = (float)Math.Max(minimumColorFactor, secondHighestColorFactor);
+                    highestColorFactor = Math.Max(minimumColorFactor, secondHighestColorFactor);
                    
                 }
             }
