@@ -156,7 +156,7 @@ namespace AimoEffect
                         }
                         return _BLACK_TO_COLOR;
                     }
-                default: return -1;
+                default: return _NOTHINGNESS;
             }
         }
 
