@@ -97,8 +97,6 @@ namespace AimoEffect
 
         public Color GetColorAtPoint(Point pt)
         {
-            Color retColor = new Color(eventColor.R, eventColor.G, eventColor.B, 1.0f);
-
             tMut.WaitOne();
             Color ret = frame[(int)pt.X, (int)pt.Y];
             tMut.ReleaseMutex();

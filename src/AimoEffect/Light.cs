@@ -143,18 +143,16 @@ namespace AimoEffect
             double rad = Math.PI * angle / 180;
 
             double cosTheta = Math.Cos(rad);
-            double sinTheta = -1.0*Math.Sin(rad);
+            double negSinTheta = -1.0*Math.Sin(rad);
 
-            double sinCosTheta = Math.Sin(rad);
-            double cosCosTheta = cosTheta;
+            double sinTheta = Math.Sin(rad);
 
-            double newX = pt.X * cosCosTheta + pt.Y * sinTheta + xrotc - cosTheta * xrotc - sinTheta * yrotc;
-            double newY = pt.X * sinCosTheta + pt.Y * cosCosTheta + yrotc - sinCosTheta * xrotc - cosCosTheta * yrotc;
+            double newX = pt.X * cosTheta + pt.Y * negSinTheta + xrotc - cosTheta * xrotc - negSinTheta * yrotc;
+            double newY = pt.X * sinTheta + pt.Y * cosTheta + yrotc - sinTheta * xrotc - cosTheta * yrotc;
             pt.X = newX;
             pt.Y = newY;
 
-            double radAngle = (Math.PI * angle) / 180.0;
-            Console.WriteLine("Radian Angle: {0}", radAngle);
+            Console.WriteLine("Radian Angle: {0}", rad);
         }
 
         public void MoveBy(int change)
@@ -164,12 +162,6 @@ namespace AimoEffect
             mut.ReleaseMutex();
 
             var action = Math.Abs(change) % 3;  // 0 = rotate, 1 = up/down, 2 = left/right
-
-            double[][] directionMatrixNeg = new double[2][] { new double [2]{Math.Cos(15), -Math.Sin(15)},
-                                                              new double [2]{Math.Sin(15), Math.Cos(15)}};
-
-            double[][] directionMatrixPos = new double[2][] { new double [2]{Math.Cos(15), Math.Sin(15)},
-                                                              new double [2]{-Math.Sin(15), Math.Cos(15)}};
 
             if (action == 0)
             {
@@ -210,9 +202,6 @@ namespace AimoEffect
                     finalPt.X = 0 - radius;
                 }
             }
-
-            int outward = change / 2;
-            int inward = change % 2;
 
             Console.ForegroundColor = ConsoleColor.Red;
             Console.ResetColor();
@@ -265,7 +254,6 @@ namespace AimoEffect
 
         public AimoFX.Color GetColorAtDistance2(double distance)
         {
-            Color centerColorTemp = new Color(0, 0, 0, 255);
             Color borderColorTemp = this.allColors[(this.allColorArrayPosition + this.allColors.Length / 4) % this.allColors.Length];
 
             Color newFinalColor = this.allColors[allColorArrayPosition];
@@ -319,9 +307,6 @@ namespace AimoEffect
 
         private void RollNewTravelLocation(int minimumDistance = 0, int maximumDistance = 300, bool first = false)
         {
-            var now = System.DateTime.Now;
-
-
             this.startPosition = this.currentPosition;
 
             Point newTravelLocation;

@@ -38,10 +38,9 @@ namespace AimoFX {
 		}
 
 		public static PointList FitIntoSize (this PointList points, Size newSize, Size oldSize, bool isPartial) {
-			double scaleW, scaleH, factor;
+			double scaleW, scaleH;
 			scaleW = newSize.Width / oldSize.Width;
 			scaleH = newSize.Height / oldSize.Height;
-			factor = Math.Min (scaleW, scaleH);
 			if (oldSize.Width > oldSize.Height | isPartial) {
 				return points.Resize (scaleW);
 			} else {

@@ -204,17 +204,13 @@ namespace AimoEffect.Events
         {
             if (distance < this.iRingSize)
             {
-                float blendFactor = (float)(Math.Max(0, Math.Cos((distance / this.iRingSize) * (Math.PI / 2))));
-
                 var newFinalColorWAlpha = new Color(eventColor);
                 newFinalColorWAlpha.A = Mathfx.Coserp(1.0f, 0.0f, Math.Min(1.0f, Mathfx.Coserp(0.0f, 1.0f, Math.Min(1.0f, (float)distance / iRingSize))));
 
                 var stagingColor = new Color(effectColorAtPoint);
                 stagingColor.A = Mathfx.Coserp(0, 1, Math.Min(1.0f, Mathfx.Coserp(0, 1, Math.Min(1.0f, (float)distance / iRingSize))));
 
-                var outColor = Color.BlendByAlpha(newFinalColorWAlpha, stagingColor).Saturate(1.0f, 0.5f);
-
-                return outColor;
+                return Color.BlendByAlpha(newFinalColorWAlpha, stagingColor).Saturate(1.0f, 0.5f);
             }
             else
             {

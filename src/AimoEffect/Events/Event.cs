@@ -270,8 +270,6 @@ namespace AimoEffect.Events
 		/// <returns>True, if all rings are deleted from the list.</returns>
 		public bool Tick()
 		{
-			bool deleteDpi = false;
-
 			if (rings.Count == 0 || rings == null)
 			{
 				return true;
@@ -311,7 +309,7 @@ namespace AimoEffect.Events
 					return true;
 				}
 			}
-			return deleteDpi;
+			return false;
 		}
 
 		/// <summary>
