@@ -390,7 +390,7 @@ namespace AimoEffect
                                 {
                                     try
                                     {
-                                        AimoFX.Color click = new Color(clickImpulseEvent.GetColorAtPoint(p, w, light.GetColorAtDistance2(0)));
+                                        AimoFX.Color click = new Color(clickImpulseEvent.GetColorAtPoint(p, w, light.GetColorAtDistance(0)));
 
                                         if (click != null)
                                         {

@@ -131,12 +131,12 @@ namespace AimoEffect
             
             if (l_processed || r_processed)
             {
-                float answer = Math.Max(coef_Left, coef_Right);
-                Color viaEffect = new Color(colorAtSeedPoint);
-                viaEffect.A = answer;
-                Color viaEff = new Color(effectColorAtPoint);
-                viaEff.A = 1f - answer;
-                return Color.BlendByAlpha(viaEffect, viaEff);
+                float alpha = Math.Max(coef_Left, coef_Right);
+                Color ringColor = new Color(colorAtSeedPoint);
+                ringColor.A = alpha;
+                Color effectColor = new Color(effectColorAtPoint);
+                effectColor.A = 1f - alpha;
+                return Color.BlendByAlpha(ringColor, effectColor);
             }
 
             return effectColorAtPoint;

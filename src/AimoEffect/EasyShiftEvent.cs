@@ -68,11 +68,11 @@ namespace AimoEffect
             if (distance < ringSize)
             {
                 coef = (float)Math.Cos((distance / ringSize) * (Math.PI / 2));
-                Color fromEffect = new Color(eventColor);
-                fromEffect.A = coef;
-                Color fromKeysColor = new Color(effectColorAtPoint);
-                fromKeysColor.A = 1f - coef;
-                return Color.BlendByAlpha(fromEffect, fromKeysColor);
+                Color ringColor = new Color(eventColor);
+                ringColor.A = coef;
+                Color effectColor = new Color(effectColorAtPoint);
+                effectColor.A = 1f - coef;
+                return Color.BlendByAlpha(ringColor, effectColor);
             }
             return effectColorAtPoint;
         }

@@ -252,7 +252,7 @@ namespace AimoEffect
             this.currentPosition = Ex.ToPoint(currentVector);
         }
 
-        public AimoFX.Color GetColorAtDistance2(double distance)
+        public AimoFX.Color GetColorAtDistance(double distance)
         {
             Color borderColorTemp = this.allColors[(this.allColorArrayPosition + this.allColors.Length / 4) % this.allColors.Length];
 
@@ -279,7 +279,7 @@ namespace AimoEffect
             if (dist <= 0)
                 return this.CenterColor;
 
-            return GetColorAtDistance2(dist);
+            return GetColorAtDistance(dist);
         }
 
         private void CreateAllColors()

@@ -212,7 +212,7 @@ namespace AimoEffect.Tests
                 Assert.True(Poll(() =>
                 {
                     effect.SendEvent(6, 4, 5, _MOUSE, 255, 0, 0);
-                    light.GetColorAtDistance2(0).ToHSV(out h, out s, out v);
+                    light.GetColorAtDistance(0).ToHSV(out h, out s, out v);
                     var leds = Leds(effect, _MOUSE);
                     return Enumerable.Range(0, 11).Any(led => HueDistance(Hue(leds, led), h + 0.5f) < 0.08f);
                 }), "no LED took the click ring's colour");

@@ -214,7 +214,7 @@ namespace AimoEffect.Events
 
 		int ringMaxSize = 30;
 		int ringId = 0;
-		List<Ring2> rings;
+		List<DpiRing> rings;
 		System.Threading.Mutex mut = new System.Threading.Mutex();
 
 		/// <summary>
@@ -223,7 +223,7 @@ namespace AimoEffect.Events
 		public DpiEvent(string[] pids)
 		{
 			Logger.Write(Logger.Level.Info, "DpiEvent");
-			rings = new List<Ring2>();
+			rings = new List<DpiRing>();
 
 			var effectRc = Engine.GetRectOfActualFrame(pids);
 			ringMaxSize = (int)Math.Max(effectRc.Width, effectRc.Height);
@@ -248,7 +248,7 @@ namespace AimoEffect.Events
 			{
 				Console.WriteLine("Adding up ring");
 				mut.WaitOne();
-				rings.Add(new Ring2(ringId, 1, ringColor, true, 1));
+				rings.Add(new DpiRing(ringId, 1, ringColor, true, 1));
 				mut.ReleaseMutex();
 			}
 			else
@@ -256,7 +256,7 @@ namespace AimoEffect.Events
 				Console.WriteLine("Adding down ring");
 				
 				mut.WaitOne();
-				rings.Add(new Ring2(ringId, ringMaxSize, ringColor, true, -1));
+				rings.Add(new DpiRing(ringId, ringMaxSize, ringColor, true, -1));
 				mut.ReleaseMutex();
 			}
 			//the ring id is used to search the ring during the update
@@ -282,7 +282,7 @@ namespace AimoEffect.Events
 			{
 				try
 				{
-					Ring2 ring = rings[i];
+					DpiRing ring = rings[i];
 					//debug
 					Console.WriteLine("ring[{0}].Size: {1}, active: {2}, direction: {3}", rings.Count, ring.Size, ring.IsActive, ring.Direction);
 
@@ -375,7 +375,7 @@ namespace AimoEffect.Events
 	/// <summary>
 	/// Contains info about DPI event rings
 	/// </summary>
-	class Ring2
+	class DpiRing
 	{
 		private readonly int id;
 		private readonly int direction;
@@ -422,7 +422,7 @@ namespace AimoEffect.Events
 		/// <param name="size">Size in pixels</param>
 		/// <param name="ringColor">Color of the ring</param>
 		/// <param name="isActive">True if the ring is starting to appear, False if it ended its animation</param>
-		public Ring2(int id, int size, Color ringColor, bool isActive, int direction)
+		public DpiRing(int id, int size, Color ringColor, bool isActive, int direction)
 		{
 			this.InactiveTick = 1;
 			this.id = id;
